@@ -14,6 +14,7 @@ namespace OfficeInCloud.Tests
     /// </summary>
     internal static class TestEnv
     {
+        public static readonly string Bin = Path.GetDirectoryName(typeof(TestEnv).Assembly.Location);
         public static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "oic-tests-" + Guid.NewGuid().ToString("N"))).FullName;
         private static readonly Lazy<int> s_web = new Lazy<int>(() =>
         {
@@ -58,14 +59,31 @@ namespace OfficeInCloud.Tests
             return info;
         }
 
+        /// <summary>
+        /// The add-ins' data folder, as the start command puts it in place.
+        /// </summary>
+        public static void UseConfigFolder()
+        {
+            string config = Path.Combine(Dir, "config");
+            if (!Directory.Exists(config))
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+                NewDatabase(Path.Combine(Directory.CreateDirectory(Path.Combine(config, "OfficeInCloud")).FullName, "OfficeInCloud.mdb"));
+            }
+        }
+
         public static Utilities.DbOperations NewDatabase()
         {
-            string path = Path.Combine(Dir, Guid.NewGuid().ToString("N") + ".mdb");
+            return NewDatabase(Path.Combine(Dir, Guid.NewGuid().ToString("N") + ".mdb"));
+        }
+
+        private static Utilities.DbOperations NewDatabase(string path)
+        {
             File.WriteAllBytes(path, new byte[0]);
             Utilities.DbManager db = new Utilities.DbManager(path);
             using (Utilities.DbManager.DBConnection conn = db.CreateConnection())
             {
-                foreach (string statement in File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OfficeInCloud.sql")).Split(';'))
+                foreach (string statement in File.ReadAllText(Path.Combine(Bin, "OfficeInCloud.sql")).Split(';'))
                 {
                     if (statement.Trim().Length > 0)
                     {

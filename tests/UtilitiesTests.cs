@@ -137,7 +137,7 @@ namespace OfficeInCloud.Tests
             updater.downloadNewVersion(url, saved, path => { completed = path; done.Set(); });
             TestEnv.Wait(done);
             Assert.Equal(saved, completed);
-            Assert.Equal(File.ReadAllBytes(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OfficeInCloudSetup.exe")), File.ReadAllBytes(saved));
+            Assert.Equal(File.ReadAllBytes(System.IO.Path.Combine(TestEnv.Bin, "OfficeInCloudSetup.exe")), File.ReadAllBytes(saved));
         }
     }
 

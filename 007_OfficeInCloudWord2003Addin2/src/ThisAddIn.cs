@@ -219,6 +219,31 @@ namespace OfficeInCloudWord2003Addin2
             hPaneWnd = FindWindowEx(hAppWnd, IntPtr.Zero, "MsoCommandBarDock", "MsoDockRight");
         }
 
+        private void ThisAddIn_Startup(object sender, EventArgs e)
+        {
+            Utilities.CommonOperations.initPaths("\\OfficeInCloud\\OfficeInCloudWord.log", "\\OfficeInCloud\\OfficeInCloud.mdb");
+            m_traceWrapper = new Utilities.TraceWrapper();
+            m_traceWrapper.initTraceListener();
+            m_dbOperations = new Utilities.DbOperations(new Utilities.DbManager(Utilities.Path.dbPath));
+            m_updateChecker = new Utilities.Update();
+            m_snapshot = new UILibrary.SnapshotManager();
+            m_app = Application;
+
+            setupActionPane();
+            checkForLicense();
+            communicationSetup();
+
+            m_cmdBar = new UILibrary.CommandBar();
+            m_cmdBar.buildMenuBar(m_app.CommandBars.ActiveMenuBar,
+                new Office._CommandBarButtonEvents_ClickEventHandler(showActionPane),
+                new Office._CommandBarButtonEvents_ClickEventHandler(checkForUpdates),
+                new Office._CommandBarButtonEvents_ClickEventHandler(showAbout));
+
+            m_app.DocumentNew += new Word.ApplicationEvents4_NewDocumentEventHandler(m_app_DocumentNew);
+            m_app.DocumentOpen += new Word.ApplicationEvents4_DocumentOpenEventHandler(m_app_DocumentOpen);
+            m_app.DocumentBeforeClose += new Word.ApplicationEvents4_DocumentBeforeCloseEventHandler(m_app_DocumentBeforeClose);
+        }
+
         private void ThisAddIn_Shutdown(object sender, EventArgs e)
         {
             m_cmdBar.removeBar(Application.CommandBars.ActiveMenuBar);

@@ -413,7 +413,7 @@ namespace OfficeInCloudWord2003Addin2
 
         public override Google.Documents.Document.DocumentType DocumentType()
         {
-            return Google.Documents.Document.DocumentType.TEXT;
+            return Google.Documents.Document.DocumentType.Document;
         }
 
         public override Google.Documents.Document.DownloadType DownloadType()

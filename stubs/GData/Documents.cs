@@ -202,7 +202,7 @@ namespace Google.Documents
     public class Document : Entry
     {
         public enum DocumentType { Document, Spreadsheet }
-        public enum DownloadType { }
+        public enum DownloadType { MICROSOFTWORD }
 
         public DocumentEntry DocumentEntry { get { return (DocumentEntry)AtomEntry; } }
     }

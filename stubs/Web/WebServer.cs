@@ -67,7 +67,7 @@ namespace WebStandIn
                 string file = null;
                 if (request.Length == 3 && request[0] == "GET" && Uri.TryCreate(request[1], UriKind.Absolute, out uri) && uri.Host == UpdateHost)
                 {
-                    file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.GetFileName(uri.AbsolutePath));
+                    file = Path.Combine(Path.GetDirectoryName(typeof(WebServer).Assembly.Location), Path.GetFileName(uri.AbsolutePath));
                 }
                 if (file != null && File.Exists(file))
                 {

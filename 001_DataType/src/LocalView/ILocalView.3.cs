@@ -12,7 +12,7 @@ namespace LocalView
 {
     public abstract partial class ILocalView
     {
-        public enum Permission { reader, writer }
+        public enum Permission { Reader, Writer }
 
         /// <summary>
         /// shares the open document to the given list of string.
