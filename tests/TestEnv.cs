@@ -52,6 +52,14 @@ namespace OfficeInCloud.Tests
             return connector;
         }
 
+        /// <summary>
+        /// A document put into the user's cloud store directly, as another client would.
+        /// </summary>
+        public static Google.GData.Documents.DocumentEntry Put(string email, string title, string content)
+        {
+            return SignedIn(email).m_Service.UploadDocument(NewFile(Path.GetExtension(title), content), title);
+        }
+
         public static DocumentInfo Upload(Connector connector, string title, string content)
         {
             DocumentInfo info = new DocumentInfo(NewFile(".doc", content), title);

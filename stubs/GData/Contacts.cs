@@ -3,21 +3,24 @@
 using System.Linq;
 
 using Google.GData.Client;
+using Google.GData.Extensions;
 
 namespace Google.GData.Contacts
 {
     public class ContactEntry : AtomEntry
     {
-        internal string Email { get; set; }
+        internal EMail PrimaryEmail { get; set; }
     }
 }
 
 namespace Google.Contacts
 {
     using Google.GData.Contacts;
+    using Google.GData.Extensions;
 
     public class Contact : Entry
     {
+        public EMail PrimaryEmail { get { return ((ContactEntry)AtomEntry).PrimaryEmail; } }
     }
 
     public class ContactsRequest
@@ -32,7 +35,7 @@ namespace Google.Contacts
         public Feed<Contact> GetContacts()
         {
             string user = Store.SignIn(m_settings.Credentials);
-            return new Feed<Contact>(Store.OtherAccounts(user).Select(a => new Contact { AtomEntry = new ContactEntry { Email = a } }).ToList());
+            return new Feed<Contact>(Store.OtherAccounts(user).Select(a => new Contact { AtomEntry = new ContactEntry { PrimaryEmail = new EMail { Address = a } } }).ToList());
         }
     }
 }

@@ -39,6 +39,7 @@ namespace Google.GData.Documents
     public class DocumentEntry : AtomEntry
     {
         internal string Key { get; private set; }
+        internal string Kind { get; private set; }
         internal string Title { get; private set; }
         internal DateTime Updated { get; private set; }
         public string AccessControlList { get; private set; }
@@ -49,6 +50,7 @@ namespace Google.GData.Documents
             DocumentEntry entry = new DocumentEntry();
             entry.Key = key;
             entry.Id = new AtomId(Store.FeedUri + "/" + meta[0] + "%3A" + key);
+            entry.Kind = meta[0];
             entry.Title = meta[1];
             entry.Etag = meta[2];
             entry.Updated = new DateTime(long.Parse(meta[3]), DateTimeKind.Utc);
@@ -205,6 +207,8 @@ namespace Google.Documents
         public enum DownloadType { MICROSOFTWORD }
 
         public DocumentEntry DocumentEntry { get { return (DocumentEntry)AtomEntry; } }
+        public string Title { get { return DocumentEntry.Title; } }
+        public DocumentType Type { get { return DocumentEntry.Kind == "spreadsheet" ? DocumentType.Spreadsheet : DocumentType.Document; } }
     }
 
     public class DocumentsRequest

@@ -1,5 +1,5 @@
 // Stand-in for the Google.GData.Extensions namespace of Google's GData .NET client library: an
-// extension element kept as raw XML.
+// extension element kept as raw XML, and a contact's e-mail.
 using System.Xml;
 
 using Google.GData.Client;
@@ -16,5 +16,10 @@ namespace Google.GData.Extensions
         }
 
         public string XmlName { get { return Node.LocalName; } }
+    }
+
+    public class EMail
+    {
+        public string Address { get; set; }
     }
 }

@@ -65,7 +65,7 @@ namespace Microsoft.Office.Interop.Word
 
         internal Document Open(string fileName)
         {
-            string path = Path.GetFullPath(fileName.Replace('\\', '/'));
+            string path = FullPath(fileName);
             Document document = Documents.Cast<Document>().FirstOrDefault(d => d.FullName == path);
             if (document != null)
             {
@@ -78,6 +78,14 @@ namespace Microsoft.Office.Interop.Word
                 DocumentOpen(document);
             }
             return document;
+        }
+
+        /// <summary>
+        /// A rooted path stays as it is written, as Word reports it; a relative one is made full.
+        /// </summary>
+        internal static string FullPath(string fileName)
+        {
+            return Path.IsPathRooted(fileName) ? fileName : Path.GetFullPath(fileName);
         }
 
         private Document Show(Document document)
@@ -182,7 +190,7 @@ namespace Microsoft.Office.Interop.Word
         }
 
         public string FullName { get; private set; }
-        public string Name { get { return FullName.Substring(FullName.LastIndexOf('/') + 1); } }
+        public string Name { get { return FullName.Substring(FullName.LastIndexOfAny(new char[] { '/', '\\' }) + 1); } }
         public Window ActiveWindow { get; private set; }
         public Hyperlinks Hyperlinks { get; private set; }
         public Range Content { get { return new Range(this, 0, m_text.Length); } }
@@ -233,12 +241,12 @@ namespace Microsoft.Office.Interop.Word
             ref object SaveNativePictureFormat, ref object SaveFormsData, ref object SaveAsAOCELetter, ref object Encoding,
             ref object InsertLineBreaks, ref object AllowSubstitutions, ref object LineEnding, ref object AddBiDiMarks)
         {
-            string path = ((string)FileName).Replace('\\', '/');
+            string path = (string)FileName;
             if (Path.GetExtension(path) == "")
             {
                 path += ".doc";
             }
-            FullName = Path.GetFullPath(path);
+            FullName = Application.FullPath(path);
             File.WriteAllText(FullName, m_text);
             OnChanged();
         }

@@ -1,0 +1,276 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+
+using DataType;
+using GoogleConnector;
+using OfficeInCloudWord2003Addin2;
+using OfficeStandIn;
+using Xunit;
+
+namespace OfficeInCloud.Tests
+{
+    public class WordPaneTests
+    {
+        private static OfficeHost Start(string firstRun, params string[] files)
+        {
+            OfficeHost host = WordHost.Start(firstRun, files);
+            Utilities.Path.documentPath = TestEnv.Dir;
+            return host;
+        }
+
+        private static UILibrary.MyGDocsForm SignedInPane(string document, string email)
+        {
+            UILibrary.MyGDocsForm pane = WordHost.Panes(WordHost.Window(document)).Single();
+            pane.m_multithreadSupported = false;
+            WordHost.Find<TextBox>(pane, "m_emailBox").Text = email;
+            WordHost.Find<TextBox>(pane, "m_passwordBox").Text = "secret";
+            WordHost.Find<Button>(pane, "m_loginButton").PerformClick();
+            return pane;
+        }
+
+        private static void Click(Control pane, string button)
+        {
+            WordHost.Find<Button>(pane, button).PerformClick();
+        }
+
+        private static string[] Titles(UILibrary.MyGDocsForm pane)
+        {
+            return WordHost.Find<ListBox>(pane, "m_documentsList").Items.Cast<Google.Documents.Document>().Select(d => d.Title).OrderBy(t => t).ToArray();
+        }
+
+        private static string CloudText(string email, string title)
+        {
+            Connector connector = TestEnv.SignedIn(email);
+            FeedWrapper<Google.Documents.Document> feed = new FeedWrapper<Google.Documents.Document>();
+            connector.GetDocuments(null, feed);
+            DownloadInfo download = new DownloadInfo(feed.m_Feed.Entries.Single(d => d.Title == title), Google.Documents.Document.DownloadType.MICROSOFTWORD);
+            connector.DownloadDocument(null, download);
+            return new StreamReader(download.m_Stream).ReadToEnd();
+        }
+
+        [Fact]
+        public void MyDocumentsListsThePanesTypeInTheCallingThreadOrInTheBackground()
+        {
+            string email = TestEnv.NewEmail();
+            TestEnv.Put(email, "a.doc", "a");
+            TestEnv.Put(email, "b.doc", "b");
+            TestEnv.Put(email, "c.xls", "c");
+            OfficeHost host = Start("0");
+            try
+            {
+                UILibrary.MyGDocsForm pane = SignedInPane("Document1", email);
+                Assert.Equal(new[] { "a.doc", "b.doc" }, Titles(pane));
+
+                WordHost.Click(WordHost.Window("Document1"), "File", "New");
+                UILibrary.MyGDocsForm background = WordHost.Panes(WordHost.Window("Document2")).Single();
+                WordHost.PumpUntil(() => Titles(background).Length == 2);
+                Assert.Equal(new[] { "a.doc", "b.doc" }, Titles(background));
+            }
+            finally
+            {
+                host.Quit();
+            }
+        }
+
+        [Fact]
+        public void OpenDownloadsRegistersAndOpensTheDocumentThenActivatesIt()
+        {
+            string email = TestEnv.NewEmail();
+            TestEnv.Put(email, "plan.doc", "the plan");
+            OfficeHost host = Start("0");
+            try
+            {
+                UILibrary.MyGDocsForm pane = SignedInPane("Document1", email);
+                WordHost.Find<ListBox>(pane, "m_documentsList").SelectedIndex = 0;
+                Click(pane, "m_openButton");
+                Assert.Equal("the plan", host.Word.ActiveDocument.Content.Text);
+                Assert.True(File.Exists(Path.Combine(TestEnv.Dir, "plan.doc")));
+
+                host.Word.Documents.Cast<Microsoft.Office.Interop.Word.Document>().First().Activate();
+                Click(pane, "m_openButton");
+                Assert.Equal("plan.doc", host.Word.ActiveDocument.Name);
+                Assert.Equal(2, host.Word.Documents.Cast<object>().Count());
+            }
+            finally
+            {
+                host.Quit();
+            }
+        }
+
+        [Fact]
+        public void SaveInCloudSavesAndUploadsTheDocumentAndUpdateSendsTheEdits()
+        {
+            string email = TestEnv.NewEmail();
+            OfficeHost host = Start("0");
+            try
+            {
+                UILibrary.MyGDocsForm pane = SignedInPane("Document1", email);
+                host.Word.ActiveDocument.Content.Text = "first";
+                Click(pane, "m_saveButton");
+                Assert.True(File.Exists(Path.Combine(TestEnv.Dir, "Document1.doc")));
+                Assert.Equal("first", CloudText(email, "Document1.doc"));
+                Assert.False(WordHost.Find<Button>(pane, "m_saveButton").Enabled);
+
+                host.Word.ActiveDocument.Content.Text = "second";
+                Click(pane, "m_updateButton");
+                Assert.Equal("second", CloudText(email, "Document1.doc"));
+            }
+            finally
+            {
+                host.Quit();
+            }
+        }
+
+        [Fact]
+        public void UpdateAfterAForeignChangeAsksAndMerges()
+        {
+            string email = TestEnv.NewEmail();
+            OfficeHost host = Start("0");
+            try
+            {
+                UILibrary.MyGDocsForm pane = SignedInPane("Document1", email);
+                host.Word.ActiveDocument.Content.Text = "shared line";
+                Click(pane, "m_saveButton");
+
+                Connector foreign = TestEnv.SignedIn(email);
+                DocumentInfo theirs = new DocumentInfo(TestEnv.NewFile(".doc", "shared line\nforeign line"), "Document1.doc");
+                theirs.m_RemoteId = WordHost.Field<WordLocalView>(WordHost.AddIn(), "m_LocalView").m_DocInfo.m_DocEntry.Id.AbsoluteUri;
+                foreign.LookForDocument(null, theirs);
+                foreign.UpdateDocument(null, theirs);
+
+                host.Word.ActiveDocument.Content.Text = "shared line\nlocal line";
+                bool asked = false;
+                WordHost.WhenShown(f => f.Controls.OfType<Button>().Any(b => b.Text == "No"), f => { asked = true; f.Controls.OfType<Button>().Single(b => b.Text == "No").PerformClick(); });
+                Click(pane, "m_updateButton");
+                Assert.True(asked);
+                Assert.Equal("shared line\nlocal line\nforeign line", CloudText(email, "Document1.doc"));
+                Assert.Equal("shared line\nlocal line\nforeign line", host.Word.ActiveDocument.Content.Text);
+            }
+            finally
+            {
+                host.Quit();
+            }
+        }
+
+        [Fact]
+        public void ShareNeedsSomeoneThenSharesWithContactsAndEmailsAndShowsThem()
+        {
+            string email = TestEnv.NewEmail(), contact = TestEnv.NewEmail(), other = TestEnv.NewEmail();
+            TestEnv.SignedIn(contact);
+            OfficeHost host = Start("0");
+            try
+            {
+                UILibrary.MyGDocsForm pane = SignedInPane("Document1", email);
+                Click(pane, "m_saveButton");
+                Click(pane, "m_shareButton");
+                Assert.Contains("choose", WordHost.Find<Label>(pane, "m_statusLabel").Text);
+
+                CheckedListBox contacts = WordHost.Find<CheckedListBox>(pane, "m_contactsList");
+                contacts.SetItemChecked(contacts.Items.IndexOf(contact), true);
+                WordHost.Find<TextBox>(pane, "m_shareEmailsBox").Text = other + ", ";
+                WordHost.Find<ComboBox>(pane, "m_permissionBox").SelectedIndex = 1;
+                Click(pane, "m_shareButton");
+                ListBox sharedWith = WordHost.Find<ListBox>(pane, "m_sharedWithList");
+                WordHost.PumpUntil(() =>
+                {
+                    Click(pane, "m_refreshButton");
+                    return sharedWith.Items.Count == 3;
+                });
+                Assert.Equal(new[] { email + " (owner)", contact + " (writer)", other + " (writer)" }, sharedWith.Items.Cast<string>().ToArray());
+                Assert.Equal(WordHost.Field<WordLocalView>(WordHost.AddIn(), "m_LocalView").m_DocInfo.m_DocEntry.AlternateUri.Content,
+                    WordHost.Find<TextBox>(pane, "m_inviteBox").Text);
+            }
+            finally
+            {
+                host.Quit();
+            }
+        }
+
+        [Fact]
+        public void OpenInBrowserHandsTheDocumentsLinkToTheBrowser()
+        {
+            string browser = Path.Combine(TestEnv.Dir, "IExplore.exe"), opened = browser + ".opened";
+            File.WriteAllText(browser, "#!/bin/sh\necho \"$@\" > '" + opened + "'\n");
+            Process.Start("chmod", "+x '" + browser + "'").WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", TestEnv.Dir + ":" + Environment.GetEnvironmentVariable("PATH"));
+            OfficeHost host = Start("0");
+            try
+            {
+                UILibrary.MyGDocsForm pane = SignedInPane("Document1", TestEnv.NewEmail());
+                Click(pane, "m_saveButton");
+                Click(pane, "m_browserButton");
+                WordHost.PumpUntil(() => File.Exists(opened));
+                Assert.Equal(WordHost.Find<TextBox>(pane, "m_inviteBox").Text, File.ReadAllText(opened).Trim());
+            }
+            finally
+            {
+                host.Quit();
+            }
+        }
+
+        [Fact]
+        public void DisabledModeDisablesTheActionsThatChangeTheCloud()
+        {
+            string email = TestEnv.NewEmail();
+            TestEnv.Put(email, "kept.doc", "kept");
+            OfficeHost host = Start(null);
+            try
+            {
+                UILibrary.MyGDocsForm pane = SignedInPane("Document1", email);
+                Assert.False(WordHost.Find<Button>(pane, "m_saveButton").Enabled);
+                WordHost.Find<ListBox>(pane, "m_documentsList").SelectedIndex = 0;
+                Click(pane, "m_openButton");
+                UILibrary.MyGDocsForm opened = WordHost.Panes(WordHost.Window("kept.doc")).Single();
+                Assert.True(WordHost.Find<Button>(opened, "m_browserButton").Enabled);
+                Assert.False(WordHost.Find<Button>(opened, "m_updateButton").Enabled);
+                Assert.False(WordHost.Find<Button>(opened, "m_shareButton").Enabled);
+            }
+            finally
+            {
+                host.Quit();
+            }
+        }
+
+        [Fact]
+        public void TwoSavesOfTheSameDocumentLeaveOneCloudCopy()
+        {
+            string email = TestEnv.NewEmail();
+            OfficeHost host = Start("0", TestEnv.NewFile(".doc", "twice"));
+            try
+            {
+                WordLocalView view = WordHost.Field<WordLocalView>(WordHost.AddIn(), "m_LocalView");
+                view.DoLogin(new Credentials(email, "secret"));
+                Task first = Task.Run(() => view.DoSaveDocumentInCloud());
+                Thread.Sleep(700);
+                view.DoSaveDocumentInCloud();
+                first.Wait();
+                FeedWrapper<Google.Documents.Document> feed = new FeedWrapper<Google.Documents.Document>();
+                TestEnv.SignedIn(email).GetDocuments(null, feed);
+                Assert.Single(feed.m_Feed.Entries);
+            }
+            finally
+            {
+                host.Quit();
+            }
+        }
+
+        [Fact]
+        public void TheViewsOtherCallsWorkOnTheActiveDocument()
+        {
+            string file = TestEnv.NewFile(".doc", "text");
+            OfficeHost host = Start("0", file);
+            WordLocalView view = new WordLocalView(host.Word, TestEnv.NewDatabase());
+            Assert.Equal(file, view.GetDocumentPath());
+            Assert.Equal(Path.GetFileName(file), view.GetDocumentName());
+            view.InsertSearchResult(new[] { "Ann", "Engineer", "http://profiles.example/ann" });
+            Assert.Equal("Title: Ann\nDescription: \nEngineer\nPublic profile: http://profiles.example/anntext", view.GetContentText());
+            view.CloseDocument(file);
+            Assert.False(view.IsDocumentOpened(file));
+        }
+    }
+}
