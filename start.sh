@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts a host with its add-in, as a user would: bash start.sh Word [documents]
+# Starts a host with its add-in, as a user would: bash start.sh Word|Excel [documents]
 # Builds if needed, puts the database and its folder in place when missing (from the schema), starts
 # the web stand-in and points web requests at it, then runs OfficeHost.
 set -euo pipefail
@@ -7,7 +7,8 @@ here="$(cd "$(dirname "$0")" && pwd)"
 host="${1:-}"
 case "$host" in
     Word) addin="$here/007_OfficeInCloudWord2003Addin2/bin/Debug/net48/OfficeInCloudWord2003Addin2.dll" ;;
-    *) echo "usage: bash start.sh Word [documents]" >&2; exit 2 ;;
+    Excel) addin="$here/006_OfficeInCloudExcel2003Addin2/bin/Debug/net48/OfficeInCloudExcel2003Addin2.dll" ;;
+    *) echo "usage: bash start.sh Word|Excel [documents]" >&2; exit 2 ;;
 esac
 shift
 dotnet build "$here/OfficeInCloud.slnx" -nologo -v q > /dev/null

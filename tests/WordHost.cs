@@ -13,33 +13,51 @@ using OfficeStandIn;
 namespace OfficeInCloud.Tests
 {
     /// <summary>
-    /// Starts the Word add-in in the host stand-in, as the start command does, and acts in it as the
-    /// user does: menus, dialogs, the pane's fields.
+    /// Starts the Word or the Excel add-in in the host stand-in, as the start command does, and acts in
+    /// it as the user does: menus, dialogs, the pane's fields.
     /// </summary>
     internal static class WordHost
     {
         public const string LicenceKey = "Software\\GarviLin\\OfficeInCloudExcel2007";
-        private static readonly Assembly s_addIn = typeof(OfficeInCloudWord2003Addin2.WordLocalView).Assembly;
+        private static Assembly s_addIn;
 
         /// <summary>
         /// firstRun: the registry's FirstRun flag, null for a first start.
         /// </summary>
         public static OfficeHost Start(string firstRun, params string[] files)
         {
-            TestEnv.UseConfigFolder();
             Registry.CurrentUser.DeleteSubKeyTree(LicenceKey, false);
             if (firstRun != null)
             {
                 Registry.CurrentUser.CreateSubKey(LicenceKey).SetValue("FirstRun", firstRun);
             }
+            return Start("Word", typeof(OfficeInCloudWord2003Addin2.WordLocalView).Assembly, files);
+        }
+
+        public static OfficeHost StartExcel(params string[] files)
+        {
+            return Start("Excel", typeof(OfficeInCloudExcel2003Addin2.ExcelLocalView).Assembly, files);
+        }
+
+        private static OfficeHost Start(string host, Assembly addIn, string[] files)
+        {
+            TestEnv.UseConfigFolder();
+            s_addIn = addIn;
             // The runtime gives each add-in a domain of its own; here its set-once holder is emptied.
-            s_addIn.GetType("OfficeInCloudWord2003Addin2.Globals").GetField("_ThisAddIn", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            return new OfficeHost("Word", s_addIn.Location, files);
+            Globals().GetField("_ThisAddIn", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            OfficeHost started = new OfficeHost(host, addIn.Location, files);
+            Utilities.Path.documentPath = TestEnv.Dir;
+            return started;
+        }
+
+        private static Type Globals()
+        {
+            return s_addIn.GetTypes().Single(t => t.Name == "Globals");
         }
 
         public static object AddIn()
         {
-            return s_addIn.GetType("OfficeInCloudWord2003Addin2.Globals").GetProperty("ThisAddIn", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null, null);
+            return Globals().GetProperty("ThisAddIn", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null, null);
         }
 
         public static T Field<T>(object owner, string name)
@@ -49,7 +67,7 @@ namespace OfficeInCloud.Tests
 
         public static Form Window(string document)
         {
-            return Application.OpenForms.Cast<Form>().Single(f => f.Text == document + " - Microsoft Word");
+            return Application.OpenForms.Cast<Form>().Single(f => f.Text == document + " - Microsoft Word" || f.Text == "Microsoft Excel - " + document);
         }
 
         public static void Click(Form window, string menu, string item)

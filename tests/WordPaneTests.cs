@@ -16,14 +16,7 @@ namespace OfficeInCloud.Tests
 {
     public class WordPaneTests
     {
-        private static OfficeHost Start(string firstRun, params string[] files)
-        {
-            OfficeHost host = WordHost.Start(firstRun, files);
-            Utilities.Path.documentPath = TestEnv.Dir;
-            return host;
-        }
-
-        private static UILibrary.MyGDocsForm SignedInPane(string document, string email)
+        internal static UILibrary.MyGDocsForm SignedInPane(string document, string email)
         {
             UILibrary.MyGDocsForm pane = WordHost.Panes(WordHost.Window(document)).Single();
             pane.m_multithreadSupported = false;
@@ -33,17 +26,17 @@ namespace OfficeInCloud.Tests
             return pane;
         }
 
-        private static void Click(Control pane, string button)
+        internal static void Click(Control pane, string button)
         {
             WordHost.Find<Button>(pane, button).PerformClick();
         }
 
-        private static string[] Titles(UILibrary.MyGDocsForm pane)
+        internal static string[] Titles(UILibrary.MyGDocsForm pane)
         {
             return WordHost.Find<ListBox>(pane, "m_documentsList").Items.Cast<Google.Documents.Document>().Select(d => d.Title).OrderBy(t => t).ToArray();
         }
 
-        private static string CloudText(string email, string title)
+        internal static string CloudText(string email, string title)
         {
             Connector connector = TestEnv.SignedIn(email);
             FeedWrapper<Google.Documents.Document> feed = new FeedWrapper<Google.Documents.Document>();
@@ -60,7 +53,7 @@ namespace OfficeInCloud.Tests
             TestEnv.Put(email, "a.doc", "a");
             TestEnv.Put(email, "b.doc", "b");
             TestEnv.Put(email, "c.xls", "c");
-            OfficeHost host = Start("0");
+            OfficeHost host = WordHost.Start("0");
             try
             {
                 UILibrary.MyGDocsForm pane = SignedInPane("Document1", email);
@@ -82,7 +75,7 @@ namespace OfficeInCloud.Tests
         {
             string email = TestEnv.NewEmail();
             TestEnv.Put(email, "plan.doc", "the plan");
-            OfficeHost host = Start("0");
+            OfficeHost host = WordHost.Start("0");
             try
             {
                 UILibrary.MyGDocsForm pane = SignedInPane("Document1", email);
@@ -106,7 +99,7 @@ namespace OfficeInCloud.Tests
         public void SaveInCloudSavesAndUploadsTheDocumentAndUpdateSendsTheEdits()
         {
             string email = TestEnv.NewEmail();
-            OfficeHost host = Start("0");
+            OfficeHost host = WordHost.Start("0");
             try
             {
                 UILibrary.MyGDocsForm pane = SignedInPane("Document1", email);
@@ -130,7 +123,7 @@ namespace OfficeInCloud.Tests
         public void UpdateAfterAForeignChangeAsksAndMerges()
         {
             string email = TestEnv.NewEmail();
-            OfficeHost host = Start("0");
+            OfficeHost host = WordHost.Start("0");
             try
             {
                 UILibrary.MyGDocsForm pane = SignedInPane("Document1", email);
@@ -162,7 +155,7 @@ namespace OfficeInCloud.Tests
         {
             string email = TestEnv.NewEmail(), contact = TestEnv.NewEmail(), other = TestEnv.NewEmail();
             TestEnv.SignedIn(contact);
-            OfficeHost host = Start("0");
+            OfficeHost host = WordHost.Start("0");
             try
             {
                 UILibrary.MyGDocsForm pane = SignedInPane("Document1", email);
@@ -198,7 +191,7 @@ namespace OfficeInCloud.Tests
             File.WriteAllText(browser, "#!/bin/sh\necho \"$@\" > '" + opened + "'\n");
             Process.Start("chmod", "+x '" + browser + "'").WaitForExit();
             Environment.SetEnvironmentVariable("PATH", TestEnv.Dir + ":" + Environment.GetEnvironmentVariable("PATH"));
-            OfficeHost host = Start("0");
+            OfficeHost host = WordHost.Start("0");
             try
             {
                 UILibrary.MyGDocsForm pane = SignedInPane("Document1", TestEnv.NewEmail());
@@ -218,7 +211,7 @@ namespace OfficeInCloud.Tests
         {
             string email = TestEnv.NewEmail();
             TestEnv.Put(email, "kept.doc", "kept");
-            OfficeHost host = Start(null);
+            OfficeHost host = WordHost.Start(null);
             try
             {
                 UILibrary.MyGDocsForm pane = SignedInPane("Document1", email);
@@ -240,7 +233,7 @@ namespace OfficeInCloud.Tests
         public void TwoSavesOfTheSameDocumentLeaveOneCloudCopy()
         {
             string email = TestEnv.NewEmail();
-            OfficeHost host = Start("0", TestEnv.NewFile(".doc", "twice"));
+            OfficeHost host = WordHost.Start("0", TestEnv.NewFile(".doc", "twice"));
             try
             {
                 WordLocalView view = WordHost.Field<WordLocalView>(WordHost.AddIn(), "m_LocalView");
@@ -263,7 +256,7 @@ namespace OfficeInCloud.Tests
         public void TheViewsOtherCallsWorkOnTheActiveDocument()
         {
             string file = TestEnv.NewFile(".doc", "text");
-            OfficeHost host = Start("0", file);
+            OfficeHost host = WordHost.Start("0", file);
             WordLocalView view = new WordLocalView(host.Word, TestEnv.NewDatabase());
             Assert.Equal(file, view.GetDocumentPath());
             Assert.Equal(Path.GetFileName(file), view.GetDocumentName());

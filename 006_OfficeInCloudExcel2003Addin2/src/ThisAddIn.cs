@@ -47,6 +47,33 @@ namespace OfficeInCloudExcel2003Addin2
             m_traceWrapper.shutdownTraceListener();
         }
 
+        /// <summary>
+        /// ThisAddIn_Startup: paths, trace, database, update checker, snapshots, the communication
+        /// chain, the menu and the workbook events. Excel has no licence check; DisabledMode stays.
+        /// </summary>
+        /// <param name="sender">startup sender</param>
+        /// <param name="e">startup parameter</param>
+        private void ThisAddIn_Startup(object sender, EventArgs e) {
+            Utilities.CommonOperations.initPaths("\\OfficeInCloud\\OfficeInCloudExcel.log", "\\OfficeInCloud\\OfficeInCloud.mdb");
+            this.m_traceWrapper = new Utilities.TraceWrapper();
+            this.m_traceWrapper.initTraceListener();
+            this.m_dbOperations = new Utilities.DbOperations(new Utilities.DbManager(Utilities.Path.dbPath));
+            this.m_updateChecker = new Utilities.Update();
+            this.m_snapshot = new UILibrary.SnapshotManager();
+            this.m_app = this.Application;
+
+            this.CommunicationSetup();
+
+            this.m_cmdBar = new UILibrary.CommandBar();
+            this.m_cmdBar.buildMenuBar(this.m_app.CommandBars.ActiveMenuBar,
+                new _CommandBarButtonEvents_ClickEventHandler(this.showActionPane),
+                new _CommandBarButtonEvents_ClickEventHandler(this.checkForUpdates),
+                new _CommandBarButtonEvents_ClickEventHandler(this.showAbout));
+
+            this.m_app.WorkbookNew += new Excel.AppEvents_WorkbookNewEventHandler(this.app_WorkbookNew);
+            this.m_app.WorkbookOpen += new Excel.AppEvents_WorkbookOpenEventHandler(this.app_WorkbookOpen);
+        }
+
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         private Microsoft.VisualStudio.Tools.Applications.Runtime.IRuntimeServiceProvider RuntimeCallback;
 

@@ -266,31 +266,6 @@ namespace OfficeInCloudWord2003Addin2
             }
         }
 
-        void BuildListOfUsers(System.Collections.IEnumerable users, ILocalView.Permission perm, Google.GData.AccessControl.AclFeed feed)
-        {
-            string role = null;
-            switch (perm)
-            {
-                // Only Reader and Writer map to a role name.
-                case ILocalView.Permission.Reader: role = "reader"; break;
-                case ILocalView.Permission.Writer: role = "writer"; break;
-            }
-
-            // Each element becomes one "user" scope entry keyed by its ToString(). Duplicates are
-            // added as separate entries.
-            foreach (object user in users)
-            {
-                Google.GData.AccessControl.AclEntry entry = new AclEntry();
-                entry.Scope = new Google.GData.AccessControl.AclScope();
-                entry.Scope.Type = "user";
-                entry.Scope.Value = user.ToString();
-                entry.Role = new Google.GData.AccessControl.AclRole(role);
-
-                feed.Entries.Add(entry);
-            }
-        }
-
-
         /// <summary>
         /// This is a no-op completion callback for the async operations.
         /// </summary>

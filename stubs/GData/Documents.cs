@@ -204,7 +204,7 @@ namespace Google.Documents
     public class Document : Entry
     {
         public enum DocumentType { Document, Spreadsheet }
-        public enum DownloadType { MICROSOFTWORD }
+        public enum DownloadType { MICROSOFTWORD, MICROSOFTEXCEL }
 
         public DocumentEntry DocumentEntry { get { return (DocumentEntry)AtomEntry; } }
         public string Title { get { return DocumentEntry.Title; } }

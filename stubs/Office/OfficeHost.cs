@@ -1,8 +1,9 @@
-// Stand-in for the host programs: `OfficeHost.exe Word <add-in dll> [files]` does the host's part and no
-// more. It opens a window per Word document (class OpusApp, caption "<document> - Microsoft Word", with a
-// right dock MsoCommandBarDock "MsoDockRight"), shows the menu bar's controls as a real menu whose clicks
-// raise the buttons' Click, shows the document's text, loads the add-in as the VSTO runtime does and
-// raises the document events as the user acts.
+// Stand-in for the host programs: `OfficeHost.exe Word|Excel <add-in dll> [files]` does the host's part
+// and no more. Word: a window per document (class OpusApp, caption "<document> - Microsoft Word", with a
+// right dock MsoCommandBarDock "MsoDockRight"). Excel: one window (class XLMAIN, captioned with the
+// application's Caption, child EXCEL2 "" holding the MsoCommandBar "Task Pane" window). Both show the menu
+// bar's controls as a real menu whose clicks raise the buttons' Click, show the document's text, load the
+// add-in as the VSTO runtime does and raise the document or workbook events as the user acts.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -12,6 +13,7 @@ using System.Windows.Forms;
 
 using Microsoft.Office.Core;
 using Microsoft.VisualStudio.Tools.Applications.Runtime;
+using Excel = Microsoft.Office.Interop.Excel;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace OfficeStandIn
@@ -22,33 +24,52 @@ namespace OfficeStandIn
         private CommandBars m_bars;
         private IStartup m_addIn;
         private Dictionary<Word.Document, Form> m_windows = new Dictionary<Word.Document, Form>();
+        private Form m_excelWindow;
         private object missing = Type.Missing;
+        /// <summary>
+        /// Set when the host program runs its message loop; a test's host has none to end.
+        /// </summary>
+        private static bool s_running = false;
 
         public Word.Application Word { get; private set; }
+        public Excel.Application Excel { get; private set; }
 
         [STAThread]
         public static void Main(string[] args)
         {
             System.Windows.Forms.Application.EnableVisualStyles();
             new OfficeHost(args[0], args[1], args.Skip(2).ToArray());
+            s_running = true;
             System.Windows.Forms.Application.Run();
         }
 
         public OfficeHost(string host, string addIn, string[] files)
         {
             Windows.Register();
-            if (host != "Word")
+            if (host == "Word")
             {
-                throw new ArgumentException("OfficeHost Word <add-in dll> [files]");
+                Word = new Word.Application();
+                Word.Shown += ShowWindow;
+                Word.Activated += Bring;
+                Word.Closed += CloseWindow;
+                m_application = Word;
+                m_bars = Word.CommandBars;
             }
-            Word = new Word.Application();
-            Word.Shown += ShowWindow;
-            Word.Activated += Bring;
-            Word.Closed += CloseWindow;
-            m_application = Word;
-            m_bars = Word.CommandBars;
+            else if (host == "Excel")
+            {
+                Excel = new Excel.Application();
+                m_application = Excel;
+                m_bars = Excel.CommandBars;
+                m_bars.TaskPane.Visible = false;
+                ShowExcelWindow();
+            }
+            else
+            {
+                throw new ArgumentException("OfficeHost Word|Excel <add-in dll> [files]");
+            }
             BuildMenu();
             m_bars.Changed += ShowBars;
+            ShowBars();
 
             Type type = Assembly.LoadFrom(addIn).GetTypes().First(t => t.IsDefined(typeof(StartupObjectAttribute), false));
             m_addIn = (IStartup)Activator.CreateInstance(type, (IRuntimeServiceProvider)this);
@@ -58,11 +79,35 @@ namespace OfficeStandIn
 
             if (files.Length == 0)
             {
-                Word.New();
+                New();
             }
             foreach (string file in files)
             {
+                Open(file);
+            }
+        }
+
+        private void New()
+        {
+            if (Word != null)
+            {
+                Word.New();
+            }
+            else
+            {
+                Excel.New();
+            }
+        }
+
+        private void Open(string file)
+        {
+            if (Word != null)
+            {
                 Word.Open(file);
+            }
+            else
+            {
+                Excel.Open(file);
             }
         }
 
@@ -81,6 +126,14 @@ namespace OfficeStandIn
         /// </summary>
         public void Quit()
         {
+            if (Excel != null)
+            {
+                foreach (Excel.Workbook workbook in Excel.Workbooks)
+                {
+                    workbook.Close(false);
+                }
+                return;
+            }
             foreach (Word.Document document in Word.Documents)
             {
                 if (!Word.Close(document, false))
@@ -93,12 +146,12 @@ namespace OfficeStandIn
         private void BuildMenu()
         {
             CommandBarPopup file = Popup(30002, "&File");
-            Button(file, 18, "&New", () => Word.New());
+            Button(file, 18, "&New", New);
             Button(file, 23, "&Open...", OpenFile);
-            Button(file, 3, "&Save", () => Word.ActiveDocument.Save());
-            Button(file, 106, "&Close", () => UserClose(Word.ActiveDocument));
+            Button(file, 3, "&Save", () => { if (Word != null) Word.ActiveDocument.Save(); else Excel.ActiveWorkbook.Save(); });
+            Button(file, 106, "&Close", () => { if (Word != null) UserClose(Word.ActiveDocument); else Excel.ActiveWorkbook.Close(false); });
             Button(file, 752, "E&xit", Quit);
-            Button(Popup(30004, "&View"), 5746, "Tas&k Pane", CloseTaskPane);
+            Button(Popup(30004, "&View"), 5746, "Tas&k Pane", TaskPane);
         }
 
         private CommandBarPopup Popup(int id, string caption)
@@ -121,21 +174,27 @@ namespace OfficeStandIn
             {
                 if (dialog.ShowDialog() == DialogResult.OK)
                 {
-                    Word.Open(dialog.FileName);
+                    Open(dialog.FileName);
                 }
             }
         }
 
         /// <summary>
-        /// The user closes the pane docked in the active window.
+        /// The user closes the pane docked in the active window; in Excel a closed task pane shows.
         /// </summary>
-        private void CloseTaskPane()
+        private void TaskPane()
         {
-            Control dock = m_windows[Word.ActiveDocument].Controls.Cast<Control>().First(c => c.Text == "MsoDockRight");
+            Control dock = Word != null ? m_windows[Word.ActiveDocument].Controls.Find("MsoDockRight", false)[0] : m_excelWindow.Controls.Find("Task Pane", true)[0];
+            if (Word == null && !m_bars.TaskPane.Visible)
+            {
+                m_bars.TaskPane.Visible = true;
+                return;
+            }
             foreach (Control pane in dock.Controls.Cast<Control>().ToList())
             {
                 pane.Dispose();
             }
+            m_bars.TaskPane.Visible = Word != null;
         }
 
         private void UserClose(Word.Document document)
@@ -148,7 +207,7 @@ namespace OfficeStandIn
         {
             Form window = Windows.Add(new Form { Size = new Size(900, 600) }, "OpusApp", Title(document));
             TextBox text = new TextBox { Multiline = true, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Both, Text = document.Text };
-            Panel dock = Windows.Add(new Panel { Dock = DockStyle.Right, Visible = false }, "MsoCommandBarDock", "MsoDockRight");
+            Panel dock = Windows.Add(new Panel { Name = "MsoDockRight", Dock = DockStyle.Right, Visible = false }, "MsoCommandBarDock", "MsoDockRight");
             MenuStrip menu = new MenuStrip();
             window.Controls.AddRange(new Control[] { text, dock, menu });
             window.MainMenuStrip = menu;
@@ -184,6 +243,55 @@ namespace OfficeStandIn
             Bring(document);
         }
 
+        private void ShowExcelWindow()
+        {
+            m_excelWindow = Windows.Add(new Form { Size = new Size(900, 600) }, "XLMAIN", Excel.Caption);
+            Panel excel2 = Windows.Add(new Panel { Dock = DockStyle.Fill }, "EXCEL2", "");
+            TextBox text = new TextBox { Multiline = true, AcceptsTab = true, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Both };
+            Panel taskPane = Windows.Add(new Panel { Name = "Task Pane", Dock = DockStyle.Right }, "MsoCommandBar", "Task Pane");
+            MenuStrip menu = new MenuStrip();
+            excel2.Controls.AddRange(new Control[] { text, taskPane });
+            m_excelWindow.Controls.AddRange(new Control[] { excel2, menu });
+            m_excelWindow.MainMenuStrip = menu;
+
+            text.TextChanged += delegate
+            {
+                if (Excel.ActiveWorkbook != null)
+                {
+                    ((Excel.Worksheet)Excel.ActiveSheet).Text = text.Text;
+                }
+            };
+            EventHandler select = delegate
+            {
+                Excel.Worksheet sheet = (Excel.Worksheet)Excel.ActiveSheet;
+                string before = text.Text.Substring(0, text.SelectionStart);
+                sheet.m_activeRow = before.Count(c => c == '\n');
+                sheet.m_activeColumn = before.Substring(before.LastIndexOf('\n') + 1).Count(c => c == '\t');
+            };
+            text.KeyUp += delegate { select(text, EventArgs.Empty); };
+            text.MouseUp += delegate { select(text, EventArgs.Empty); };
+            Excel.Changed += delegate
+            {
+                if (Excel.ActiveWorkbook == null)
+                {
+                    Shutdown();
+                    return;
+                }
+                m_excelWindow.Text = Excel.Caption;
+                text.Text = ((Excel.Worksheet)Excel.ActiveSheet).Text;
+            };
+            m_excelWindow.FormClosing += (sender, e) =>
+            {
+                if (Excel.ActiveWorkbook != null)
+                {
+                    e.Cancel = true;
+                    Quit();
+                }
+            };
+            m_excelWindow.Show();
+            Windows.Foreground = m_excelWindow.Handle;
+        }
+
         private static void Select(Word.Document document, TextBox text)
         {
             document.m_selectionStart = text.SelectionStart;
@@ -212,20 +320,33 @@ namespace OfficeStandIn
             }
             else
             {
-                m_addIn.OnShutdown();
-                if (System.Windows.Forms.Application.MessageLoop)
-                {
-                    System.Windows.Forms.Application.ExitThread();
-                }
+                Shutdown();
             }
         }
 
         /// <summary>
-        /// Shows the menu bar in each window and applies the task pane bar's width to the docks.
+        /// With the last document gone the host closes: the add-in is shut down.
+        /// </summary>
+        private void Shutdown()
+        {
+            m_addIn.OnShutdown();
+            if (m_excelWindow != null)
+            {
+                m_excelWindow.Dispose();
+            }
+            if (s_running)
+            {
+                System.Windows.Forms.Application.ExitThread();
+            }
+        }
+
+        /// <summary>
+        /// Shows the menu bar in each window and applies the task pane bar to the docks: its width, and
+        /// in Excel its place and whether it shows.
         /// </summary>
         private void ShowBars()
         {
-            foreach (Form window in m_windows.Values)
+            foreach (Form window in Word != null ? m_windows.Values.ToArray() : new Form[] { m_excelWindow })
             {
                 MenuStrip menu = window.MainMenuStrip;
                 menu.Items.Clear();
@@ -233,7 +354,13 @@ namespace OfficeStandIn
                 {
                     menu.Items.Add(MenuItem(control));
                 }
-                window.Controls.Cast<Control>().First(c => c.Text == "MsoDockRight").Width = m_bars.TaskPane.Width;
+                Control dock = window.Controls.Find(Word != null ? "MsoDockRight" : "Task Pane", true)[0];
+                dock.Width = m_bars.TaskPane.Width;
+                if (Excel != null)
+                {
+                    dock.Visible = m_bars.TaskPane.Visible;
+                    dock.Dock = m_bars.TaskPane.Position == MsoBarPosition.msoBarLeft ? DockStyle.Left : DockStyle.Right;
+                }
             }
         }
 
