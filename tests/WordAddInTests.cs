@@ -16,7 +16,7 @@ namespace OfficeInCloud.Tests
         [Fact]
         public void TheMenuShowsTheAboutBoxWithTheVersion()
         {
-            OfficeHost host = WordHost.Start("0");
+            OfficeHost host = WordHost.Start(null);
             try
             {
                 string version = null;
@@ -36,7 +36,7 @@ namespace OfficeInCloud.Tests
             TestEnv.UseWebStandIn();
             string ran = Path.Combine(Path.GetTempPath(), "OfficeInCloudSetup.exe.ran");
             File.Delete(ran);
-            OfficeHost host = WordHost.Start("0");
+            OfficeHost host = WordHost.Start(null);
             try
             {
                 WordHost.WhenShown(f => f.Controls.OfType<Button>().Any(b => b.Text == "Yes"), f => f.Controls.OfType<Button>().Single(b => b.Text == "Yes").PerformClick());
@@ -85,7 +85,7 @@ namespace OfficeInCloud.Tests
         public void EachDocumentWindowGetsOnePaneThatClosingReleases()
         {
             string file = TestEnv.NewFile(".doc", "opened");
-            OfficeHost host = WordHost.Start("0", file);
+            OfficeHost host = WordHost.Start(null, file);
             try
             {
                 System.Collections.IDictionary panes = WordHost.Field<System.Collections.IDictionary>(WordHost.AddIn(), "m_panesCollection");
@@ -116,7 +116,7 @@ namespace OfficeInCloud.Tests
         {
             string email = TestEnv.NewEmail();
             TestEnv.SignedIn(email);
-            OfficeHost host = WordHost.Start("0");
+            OfficeHost host = WordHost.Start(null);
             try
             {
                 UILibrary.MyGDocsForm pane = WordHost.Panes(WordHost.Window("Document1")).Single();
@@ -149,7 +149,7 @@ namespace OfficeInCloud.Tests
                 host.Quit();
             }
 
-            host = WordHost.Start("0");
+            host = WordHost.Start(null);
             try
             {
                 UILibrary.MyGDocsForm remembered = WordHost.Panes(WordHost.Window("Document1")).Single();
@@ -166,7 +166,7 @@ namespace OfficeInCloud.Tests
         [Fact]
         public void DoLoginSetsItsFlagOnlyAfterTheHandlersReturn()
         {
-            OfficeHost host = WordHost.Start("0");
+            OfficeHost host = WordHost.Start(null);
             try
             {
                 WordLocalView view = new WordLocalView(host.Word, TestEnv.NewDatabase());

@@ -18,7 +18,25 @@ namespace OfficeInCloud.Tests
     {
         internal static UILibrary.MyGDocsForm SignedInPane(string document, string email)
         {
-            UILibrary.MyGDocsForm pane = WordHost.Panes(WordHost.Window(document)).Single();
+            return SignIn(WordHost.Panes(WordHost.Window(document)).Single(), email);
+        }
+
+        /// <summary>
+        /// A pane built behind the licence check, by the test's own call: DisabledMode false, on the
+        /// add-in's own view, database and snapshots.
+        /// </summary>
+        private static UILibrary.MyGDocsForm RegisteredPane(string email)
+        {
+            object addIn = WordHost.AddIn();
+            UILibrary.MyGDocsForm pane = new UILibrary.MyGDocsForm(WordHost.Field<WordLocalView>(addIn, "m_LocalView"), false,
+                WordHost.Field<Utilities.DbOperations>(addIn, "m_dbOperations"), WordHost.Field<Utilities.TraceWrapper>(addIn, "m_traceWrapper"),
+                WordHost.Field<UILibrary.SnapshotManager>(addIn, "m_snapshot"), Google.Documents.Document.DocumentType.Document);
+            new Form { Controls = { pane } }.Show();
+            return SignIn(pane, email);
+        }
+
+        private static UILibrary.MyGDocsForm SignIn(UILibrary.MyGDocsForm pane, string email)
+        {
             pane.m_multithreadSupported = false;
             WordHost.Find<TextBox>(pane, "m_emailBox").Text = email;
             WordHost.Find<TextBox>(pane, "m_passwordBox").Text = "secret";
@@ -53,7 +71,7 @@ namespace OfficeInCloud.Tests
             TestEnv.Put(email, "a.doc", "a");
             TestEnv.Put(email, "b.doc", "b");
             TestEnv.Put(email, "c.xls", "c");
-            OfficeHost host = WordHost.Start("0");
+            OfficeHost host = WordHost.Start(null);
             try
             {
                 UILibrary.MyGDocsForm pane = SignedInPane("Document1", email);
@@ -75,7 +93,7 @@ namespace OfficeInCloud.Tests
         {
             string email = TestEnv.NewEmail();
             TestEnv.Put(email, "plan.doc", "the plan");
-            OfficeHost host = WordHost.Start("0");
+            OfficeHost host = WordHost.Start(null);
             try
             {
                 UILibrary.MyGDocsForm pane = SignedInPane("Document1", email);
@@ -99,10 +117,10 @@ namespace OfficeInCloud.Tests
         public void SaveInCloudSavesAndUploadsTheDocumentAndUpdateSendsTheEdits()
         {
             string email = TestEnv.NewEmail();
-            OfficeHost host = WordHost.Start("0");
+            OfficeHost host = WordHost.Start(null);
             try
             {
-                UILibrary.MyGDocsForm pane = SignedInPane("Document1", email);
+                UILibrary.MyGDocsForm pane = RegisteredPane(email);
                 host.Word.ActiveDocument.Content.Text = "first";
                 Click(pane, "m_saveButton");
                 Assert.True(File.Exists(Path.Combine(TestEnv.Dir, "Document1.doc")));
@@ -123,10 +141,10 @@ namespace OfficeInCloud.Tests
         public void UpdateAfterAForeignChangeAsksAndMerges()
         {
             string email = TestEnv.NewEmail();
-            OfficeHost host = WordHost.Start("0");
+            OfficeHost host = WordHost.Start(null);
             try
             {
-                UILibrary.MyGDocsForm pane = SignedInPane("Document1", email);
+                UILibrary.MyGDocsForm pane = RegisteredPane(email);
                 host.Word.ActiveDocument.Content.Text = "shared line";
                 Click(pane, "m_saveButton");
 
@@ -155,10 +173,10 @@ namespace OfficeInCloud.Tests
         {
             string email = TestEnv.NewEmail(), contact = TestEnv.NewEmail(), other = TestEnv.NewEmail();
             TestEnv.SignedIn(contact);
-            OfficeHost host = WordHost.Start("0");
+            OfficeHost host = WordHost.Start(null);
             try
             {
-                UILibrary.MyGDocsForm pane = SignedInPane("Document1", email);
+                UILibrary.MyGDocsForm pane = RegisteredPane(email);
                 Click(pane, "m_saveButton");
                 Click(pane, "m_shareButton");
                 Assert.Contains("choose", WordHost.Find<Label>(pane, "m_statusLabel").Text);
@@ -191,10 +209,10 @@ namespace OfficeInCloud.Tests
             File.WriteAllText(browser, "#!/bin/sh\necho \"$@\" > '" + opened + "'\n");
             Process.Start("chmod", "+x '" + browser + "'").WaitForExit();
             Environment.SetEnvironmentVariable("PATH", TestEnv.Dir + ":" + Environment.GetEnvironmentVariable("PATH"));
-            OfficeHost host = WordHost.Start("0");
+            OfficeHost host = WordHost.Start(null);
             try
             {
-                UILibrary.MyGDocsForm pane = SignedInPane("Document1", TestEnv.NewEmail());
+                UILibrary.MyGDocsForm pane = RegisteredPane(TestEnv.NewEmail());
                 Click(pane, "m_saveButton");
                 Click(pane, "m_browserButton");
                 WordHost.PumpUntil(() => File.Exists(opened));
@@ -233,7 +251,7 @@ namespace OfficeInCloud.Tests
         public void TwoSavesOfTheSameDocumentLeaveOneCloudCopy()
         {
             string email = TestEnv.NewEmail();
-            OfficeHost host = WordHost.Start("0", TestEnv.NewFile(".doc", "twice"));
+            OfficeHost host = WordHost.Start(null, TestEnv.NewFile(".doc", "twice"));
             try
             {
                 WordLocalView view = WordHost.Field<WordLocalView>(WordHost.AddIn(), "m_LocalView");
@@ -256,7 +274,7 @@ namespace OfficeInCloud.Tests
         public void TheViewsOtherCallsWorkOnTheActiveDocument()
         {
             string file = TestEnv.NewFile(".doc", "text");
-            OfficeHost host = WordHost.Start("0", file);
+            OfficeHost host = WordHost.Start(null, file);
             WordLocalView view = new WordLocalView(host.Word, TestEnv.NewDatabase());
             Assert.Equal(file, view.GetDocumentPath());
             Assert.Equal(Path.GetFileName(file), view.GetDocumentName());
