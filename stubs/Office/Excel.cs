@@ -168,8 +168,7 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         public void MergeWorkbook(object Filename)
         {
-            string[] own = m_sheet.Text.Split('\n');
-            m_sheet.Text = String.Join("\n", own.Where(row => row != "").Concat(File.ReadAllText((string)Filename).Split('\n').Where(row => !own.Contains(row))));
+            m_sheet.Text = Word.Application.MergeLines(m_sheet.Text, File.ReadAllText((string)Filename));
         }
     }
 

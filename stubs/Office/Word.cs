@@ -88,6 +88,16 @@ namespace Microsoft.Office.Interop.Word
             return Path.IsPathRooted(fileName) ? fileName : Path.GetFullPath(fileName);
         }
 
+        /// <summary>
+        /// The lines of the other text that this one lacks, after its own; this text when none.
+        /// </summary>
+        internal static string MergeLines(string own, string other)
+        {
+            string[] lines = own.Split('\n');
+            string[] added = other.Split('\n').Where(line => !lines.Contains(line)).ToArray();
+            return added.Length == 0 ? own : String.Join("\n", lines.Where(line => line != "").Concat(added));
+        }
+
         private Document Show(Document document)
         {
             Documents.m_documents.Add(document);
@@ -256,12 +266,7 @@ namespace Microsoft.Office.Interop.Word
         /// </summary>
         public void Merge(string FileName, ref object MergeTarget, ref object DetectFormatChanges, ref object UseFormattingFrom, ref object AddToRecentFiles)
         {
-            string[] own = m_text.Split('\n');
-            string[] added = File.ReadAllText(FileName).Split('\n').Where(line => !own.Contains(line)).ToArray();
-            if (added.Length > 0)
-            {
-                Text = String.Join("\n", own.Where(line => line != "").Concat(added));
-            }
+            Text = Application.MergeLines(m_text, File.ReadAllText(FileName));
         }
 
         public void Activate()
