@@ -184,7 +184,7 @@ namespace OfficeStandIn
         /// </summary>
         private void TaskPane()
         {
-            Control dock = Word != null ? m_windows[Word.ActiveDocument].Controls.Find("MsoDockRight", false)[0] : m_excelWindow.Controls.Find("Task Pane", true)[0];
+            Control dock = Dock(Word != null ? m_windows[Word.ActiveDocument] : m_excelWindow);
             if (Word == null && !m_bars.TaskPane.Visible)
             {
                 m_bars.TaskPane.Visible = true;
@@ -354,7 +354,7 @@ namespace OfficeStandIn
                 {
                     menu.Items.Add(MenuItem(control));
                 }
-                Control dock = window.Controls.Find(Word != null ? "MsoDockRight" : "Task Pane", true)[0];
+                Control dock = Dock(window);
                 dock.Width = m_bars.TaskPane.Width;
                 if (Excel != null)
                 {
@@ -362,6 +362,14 @@ namespace OfficeStandIn
                     dock.Dock = m_bars.TaskPane.Position == MsoBarPosition.msoBarLeft ? DockStyle.Left : DockStyle.Right;
                 }
             }
+        }
+
+        /// <summary>
+        /// The window that holds the task pane: Word's right dock, Excel's "Task Pane".
+        /// </summary>
+        private Control Dock(Form window)
+        {
+            return window.Controls.Find(Word != null ? "MsoDockRight" : "Task Pane", true)[0];
         }
 
         private static ToolStripMenuItem MenuItem(CommandBarControl control)
