@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -205,10 +204,12 @@ namespace OfficeInCloud.Tests
         [Fact]
         public void OpenInBrowserHandsTheDocumentsLinkToTheBrowser()
         {
-            string browser = Path.Combine(TestEnv.Dir, "IExplore.exe"), opened = browser + ".opened";
-            File.WriteAllText(browser, "#!/bin/sh\necho \"$@\" > '" + opened + "'\n");
-            Process.Start("chmod", "+x '" + browser + "'").WaitForExit();
-            Environment.SetEnvironmentVariable("PATH", TestEnv.Dir + ":" + Environment.GetEnvironmentVariable("PATH"));
+            string browser = typeof(WebStandIn.Browser).Assembly.Location, opened = browser + ".opened";
+            File.Delete(opened);
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(Path.GetDirectoryName(browser), "launcher") + ":" + Environment.GetEnvironmentVariable("PATH"));
+            // As from the start command: the browser is found on the PATH, not in the current folder.
+            string folder = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = TestEnv.Dir;
             OfficeHost host = WordHost.Start(null);
             try
             {
@@ -221,6 +222,7 @@ namespace OfficeInCloud.Tests
             finally
             {
                 host.Quit();
+                Environment.CurrentDirectory = folder;
             }
         }
 
