@@ -168,6 +168,32 @@ namespace OfficeInCloud.Tests
         }
 
         [Fact]
+        public void UpdateInAWindowSendsItsOwnDocumentAfterAnotherPaneLookedUpLast()
+        {
+            string email = TestEnv.NewEmail(), notes = TestEnv.NewFile(".doc", "notes"), other = TestEnv.NewFile(".doc", "other");
+            OfficeHost host = WordHost.Start(null, notes, other);
+            try
+            {
+                Microsoft.Office.Interop.Word.Document[] documents = host.Word.Documents.Cast<Microsoft.Office.Interop.Word.Document>().ToArray();
+                documents[0].Activate();
+                UILibrary.MyGDocsForm first = RegisteredPane(email);
+                Click(first, "m_saveButton");
+                documents[1].Activate();
+                Click(RegisteredPane(email), "m_saveButton");
+
+                documents[0].Activate();
+                documents[0].Content.Text = "notes\nnew line";
+                Click(first, "m_updateButton");
+                Assert.Equal("notes\nnew line", CloudText(email, Path.GetFileName(notes)));
+                Assert.Equal("other", CloudText(email, Path.GetFileName(other)));
+            }
+            finally
+            {
+                host.Quit();
+            }
+        }
+
+        [Fact]
         public void ShareNeedsSomeoneThenSharesWithContactsAndEmailsAndShowsThem()
         {
             string email = TestEnv.NewEmail(), contact = TestEnv.NewEmail(), other = TestEnv.NewEmail();

@@ -285,6 +285,19 @@ namespace UILibrary
             }
         }
 
+        /// <summary>
+        /// One view serves every pane, and each pane's look-up replaces its m_DocInfo: when that is
+        /// another document than the active one, the active one is looked up again. The same document
+        /// keeps its etag, so that an update after a foreign change is still refused and merged.
+        /// </summary>
+        private void lookUpActiveDocument()
+        {
+            if (m_localView.m_DocInfo == null || m_localView.m_DocInfo.m_FullName != m_localView.GetDocumentPath())
+            {
+                m_localView.UpdateDocumentInfo();
+            }
+        }
+
         private void m_refreshButton_Click(object sender, EventArgs e)
         {
             showDocumentsPage();
@@ -350,6 +363,7 @@ namespace UILibrary
         {
             try
             {
+                lookUpActiveDocument();
                 try
                 {
                     m_localView.DoUpdateDocument();
@@ -377,6 +391,7 @@ namespace UILibrary
         {
             try
             {
+                lookUpActiveDocument();
                 m_localView.DoOpenDocumentInCloud(m_localView.m_DocInfo);
             }
             catch (Exception ex)
@@ -397,6 +412,7 @@ namespace UILibrary
             }
             try
             {
+                lookUpActiveDocument();
                 m_localView.DoShareDocumentsAsync(users, (ILocalView.Permission)m_permissionBox.SelectedItem);
                 setStatus("Sharing with " + String.Join(", ", users.ToArray()) + "; Refresh shows it.");
             }
