@@ -85,7 +85,7 @@ namespace OfficeInCloud.Tests
             return NewDatabase(Path.Combine(Dir, Guid.NewGuid().ToString("N") + ".mdb"));
         }
 
-        private static Utilities.DbOperations NewDatabase(string path)
+        public static Utilities.DbOperations NewDatabase(string path)
         {
             File.WriteAllBytes(path, new byte[0]);
             Utilities.DbManager db = new Utilities.DbManager(path);

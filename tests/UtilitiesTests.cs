@@ -16,12 +16,14 @@ namespace OfficeInCloud.Tests
         [Fact]
         public void CredentialsAreLoadedOnlyWhenSavedWithRemember()
         {
-            DbOperations db = TestEnv.NewDatabase();
-            Credentials remembered = new Credentials("ann@example.com", "pw1") { m_remember = true };
+            string file = System.IO.Path.Combine(TestEnv.Dir, Guid.NewGuid().ToString("N") + ".mdb");
+            DbOperations db = TestEnv.NewDatabase(file);
+            Credentials remembered = new Credentials("ann@example.com", "plain-pw1") { m_remember = true };
             db.DoSaveCredentials(remembered);
+            Assert.DoesNotContain("plain-pw1", File.ReadAllText(file));
             Credentials loaded = new Credentials("", "");
             db.DoLoadCredentials(loaded);
-            Assert.Equal(new object[] { "ann@example.com", "pw1", true }, new object[] { loaded.m_Cred.Username, loaded.m_password, loaded.m_remember });
+            Assert.Equal(new object[] { "ann@example.com", "plain-pw1", true }, new object[] { loaded.m_Cred.Username, loaded.m_password, loaded.m_remember });
 
             db.DoSaveCredentials(new Credentials("bob@example.com", "pw2"));
             Credentials none = new Credentials("", "");
@@ -75,7 +77,7 @@ namespace OfficeInCloud.Tests
         }
 
         [Fact]
-        public void DoOperationASyncRunsFinishAfterTheWorkAlsoAfterAThrow()
+        public void DoOperationASyncRunsFinishAfterTheWorkButNotAfterAThrow()
         {
             foreach (bool fails in new[] { false, true })
             {
@@ -83,13 +85,20 @@ namespace OfficeInCloud.Tests
                 bool worked = false, workedBeforeFinish = false;
                 EventHandler<ShareInfoCollection> work = (s, info) => { worked = true; if (fails) throw new InvalidOperationException(); };
                 new DoOperationASync<ShareInfoCollection>(work, new ShareInfoCollection(), () => { workedBeforeFinish = worked; done.Set(); }).StartAction();
-                TestEnv.Wait(done);
-                Assert.True(workedBeforeFinish);
+                if (fails)
+                {
+                    Assert.False(done.WaitOne(1000));
+                }
+                else
+                {
+                    TestEnv.Wait(done);
+                    Assert.True(workedBeforeFinish);
+                }
             }
         }
 
         [Fact]
-        public void DoIterationASyncNotifiesEachDocumentThenFinishesAlsoAfterAThrow()
+        public void DoIterationASyncNotifiesEachDocumentThenFinishesButNotAfterAThrow()
         {
             GoogleConnector.Connector connector = TestEnv.SignedIn(TestEnv.NewEmail());
             TestEnv.Upload(connector, "one.doc", "1");
@@ -102,7 +111,7 @@ namespace OfficeInCloud.Tests
 
             ManualResetEvent failed = new ManualResetEvent(false);
             new DoIterationASync<Google.Documents.Document>(new GoogleConnector.Connector().GetDocuments, d => { }, () => failed.Set()).StartAction();
-            TestEnv.Wait(failed);
+            Assert.False(failed.WaitOne(1000));
         }
     }
 

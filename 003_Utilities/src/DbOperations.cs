@@ -1,6 +1,8 @@
 using System;
 using System.Data.OleDb;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace Utilities
 {
@@ -25,7 +27,8 @@ namespace Utilities
                         command = "INSERT INTO Credentials (Email, [Password]) VALUES (@Email, @Password)";
                         OleDbParameter[] collection = new OleDbParameter[2];
                         collection[0] = new OleDbParameter("@Email", cred.m_Cred.Username);
-                        collection[1] = new OleDbParameter("@Password", cred.m_password);
+                        // The password is kept encrypted for the current user, never in plain text.
+                        collection[1] = new OleDbParameter("@Password", Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(cred.m_password), null, DataProtectionScope.CurrentUser)));
                         conn.ExecuteNonQuery(command, collection);
                     }
                 }
@@ -46,7 +49,7 @@ namespace Utilities
                     OleDbDataReader dataReader = conn.ExecuteQuery(command, null);
                     dataReader.Read();
                     cred.m_Cred.Username = (string)dataReader["Email"];
-                    cred.m_password = (string)dataReader["Password"];
+                    cred.m_password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String((string)dataReader["Password"]), null, DataProtectionScope.CurrentUser));
                     cred.m_remember = true;
                 }
             }

@@ -22,12 +22,10 @@ namespace Utilities
             }
             catch (Exception e)
             {
+                TraceWrapper.LogException("EndAction error: " + e.Message, e);
                 return;
             }
-            finally
-            {
-                m_Finish();
-            }
+            m_Finish();
         }
 
         private void DoAction()
@@ -64,12 +62,10 @@ namespace Utilities
             }
             catch (Exception e)
             {
+                TraceWrapper.LogException("EndAction error: " + e.Message, e);
                 return;
             }
-            finally
-            {
-                m_Finish();
-            }
+            m_Finish();
         }
 
         private void DoAction()

@@ -54,7 +54,7 @@ namespace Utilities
           uint dwTickCount,
           INTERFACEINFO[] lpInterfaceInfo)
         {
-            return 1;
+            return 0;
         }
 
         public int RetryRejectedCall(

@@ -22,6 +22,7 @@ namespace Utilities
 
         public void shutdownTraceListener()
         {
+            m_traceListener.Flush();
             m_traceLog.Close();
             Trace.Listeners.Remove(m_traceListener);
         }

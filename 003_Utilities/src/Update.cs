@@ -159,10 +159,17 @@ namespace Utilities
 
         private void RunThread()
         {
-            UpdateUtilities util = new UpdateUtilities();
-            Stream responseStream = util.loadFromWeb(m_url);
-            Utilities.CommonOperations.DoSaveContent(responseStream, m_localPath);
-            onDownloadComplete(m_localPath);
+            try
+            {
+                UpdateUtilities util = new UpdateUtilities();
+                Stream responseStream = util.loadFromWeb(m_url);
+                Utilities.CommonOperations.DoSaveContent(responseStream, m_localPath);
+                onDownloadComplete(m_localPath);
+            }
+            catch (Exception e)
+            {
+                Utilities.TraceWrapper.LogException("downloadNewVersion error: " + e.Message, e);
+            }
         }
 
         public void Start()
