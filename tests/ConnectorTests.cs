@@ -25,22 +25,25 @@ namespace OfficeInCloud.Tests
         }
 
         [Fact]
-        public void UploadDeletesSameTitleDocumentsUploadedDuringTheCall()
+        public void UploadDeletesSameTitleDocumentsUploadedDuringTheCallButNotOnesEditedThen()
         {
             string email = TestEnv.NewEmail();
             Connector connector = TestEnv.SignedIn(email);
             DocumentInfo older = TestEnv.Upload(connector, "report.doc", "older");
+            DocumentInfo edited = TestEnv.Upload(connector, "report.doc", "edited");
             Thread.Sleep(50);
 
             Task<DocumentInfo> upload = Task.Run(() => TestEnv.Upload(connector, "report.doc", "mine"));
             Thread.Sleep(700);
             DocumentEntry foreign = TestEnv.SignedIn(email).m_Service.UploadDocument(TestEnv.NewFile(".doc", "foreign"), "report.doc");
+            TestEnv.SignedIn(email).UpdateDocument(null, edited);
             DocumentInfo mine = upload.Result;
 
             DocumentsFeed feed = connector.m_Service.Query(new DocumentsListQuery { Title = "report.doc", TitleExact = true });
             string[] ids = feed.Entries.Select(e => e.Id.AbsoluteUri).ToArray();
-            Assert.Equal(2, ids.Length);
+            Assert.Equal(3, ids.Length);
             Assert.Contains(older.m_DocEntry.Id.AbsoluteUri, ids);
+            Assert.Contains(edited.m_DocEntry.Id.AbsoluteUri, ids);
             Assert.Contains(mine.m_DocEntry.Id.AbsoluteUri, ids);
             Assert.DoesNotContain(foreign.Id.AbsoluteUri, ids);
         }

@@ -94,7 +94,8 @@ namespace GoogleConnector
             Thread.Sleep(2000);
             DocumentsListQuery query = new DocumentsListQuery();
             // Only entries changed since this call started, with exactly this title, are
-            // considered; every one except the entry just returned by the upload is deleted.
+            // considered; every one created since then, except the entry just returned by the
+            // upload, is deleted. One that existed before and was only edited meanwhile stays.
             query.ModifiedSince = date;
             query.Title = doc.m_Name;
             query.TitleExact = true;
@@ -103,7 +104,7 @@ namespace GoogleConnector
             {
                 // Compared by Id URI. The entry the upload returned is kept, so after the sweep
                 // one document with this title from this upload remains.
-                if (!entry.Id.AbsoluteUri.Equals(doc.m_DocEntry.Id.AbsoluteUri))
+                if (entry.Published >= date && !entry.Id.AbsoluteUri.Equals(doc.m_DocEntry.Id.AbsoluteUri))
                 {
                     entry.Delete();
                 }
@@ -218,6 +219,11 @@ namespace GoogleConnector
 
         public void DeleteSharedUsers(DocumentEntry entry)
         {
+            // A document with no ACL link has no shared users to delete, and no request is made.
+            if (entry.AccessControlList == null)
+            {
+                return;
+            }
             DataType.ShareInfoCollection info = new DataType.ShareInfoCollection(entry);
             GetDocumentAcl(null, info);
             foreach (AclEntry shareInfo in info.m_Feed.Entries)

@@ -137,6 +137,7 @@ namespace Google.GData.Client
         public GDataBatchEntryData BatchData { get; set; }
         public AtomUri AlternateUri { get; set; }
         public AtomUri MediaUri { get; set; }
+        public DateTime Published { get; set; }
         public List<IExtensionElementFactory> ExtensionElements { get; private set; }
 
         public AtomEntry()

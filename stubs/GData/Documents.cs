@@ -54,6 +54,8 @@ namespace Google.GData.Documents
             entry.Title = meta[1];
             entry.Etag = meta[2];
             entry.Updated = new DateTime(long.Parse(meta[3]), DateTimeKind.Utc);
+            // A store written before created times were kept gives the updated time.
+            entry.Published = new DateTime(long.Parse(meta.Length > 4 ? meta[4] : meta[3]), DateTimeKind.Utc).ToLocalTime();
             entry.MediaUri = new AtomUri(Store.MediaUri + "/" + meta[0] + "%3A" + key);
             entry.AlternateUri = new AtomUri(new Uri(Store.ContentPath(key)).AbsoluteUri);
             entry.AccessControlList = entry.Id.AbsoluteUri + "/acl";

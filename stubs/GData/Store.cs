@@ -1,7 +1,7 @@
 // Stand-in for Google's Docs, Contacts and sign-in service: the accounts, documents and ACLs that the
 // service keeps, held in a folder (GDATA_STORE names it; else gdata-store under the temp folder).
 //   accounts/<e-mail>        the password the e-mail first signed in with
-//   docs/<key>/meta          kind, title, etag, updated time (UTC ticks), a line each
+//   docs/<key>/meta          kind, title, etag, updated time, created time (UTC ticks), a line each
 //   docs/<key>/content       the document's content
 //   docs/<key>/acl           "role scopeType scopeValue" a line, the owner first
 using System;
@@ -85,7 +85,8 @@ namespace Google.GData.Client
             {
                 string dir = Directory.CreateDirectory(Path.Combine(Docs, key)).FullName;
                 File.WriteAllBytes(Path.Combine(dir, "content"), content);
-                WriteMeta(key, new string[] { kind, title, NewEtag(), DateTime.UtcNow.Ticks.ToString() });
+                string now = DateTime.UtcNow.Ticks.ToString();
+                WriteMeta(key, new string[] { kind, title, NewEtag(), now, now });
                 File.WriteAllLines(Path.Combine(dir, "acl"), new string[] { "owner user " + user });
             }
             return key;
@@ -127,7 +128,7 @@ namespace Google.GData.Client
         }
 
         /// <summary>
-        /// kind, title, etag, updated ticks
+        /// kind, title, etag, updated ticks, created ticks
         /// </summary>
         public static string[] ReadMeta(string key)
         {
