@@ -371,6 +371,7 @@ namespace OfficeInCloudExcel2003Addin2
             // ShowDialog is modal, so this click handler returns only after the about box is
             // closed.
             frmAbout.ShowDialog();
+            frmAbout.Dispose();
         }
         #endregion
 

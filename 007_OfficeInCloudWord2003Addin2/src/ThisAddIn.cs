@@ -98,6 +98,7 @@ namespace OfficeInCloudWord2003Addin2
         {
             UILibrary.AboutBox aboutBox = new UILibrary.AboutBox();
             aboutBox.ShowDialog();
+            aboutBox.Dispose();
         }
 
         private void checkForUpdates(Office.CommandBarButton Ctrl, ref bool CancelDefault)
