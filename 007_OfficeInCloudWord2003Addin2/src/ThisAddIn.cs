@@ -119,6 +119,7 @@ namespace OfficeInCloudWord2003Addin2
                 // Any failure here, including a missing key, is only logged and startup continues.
                 RegistryKey generalKey = currentUser.OpenSubKey("Software\\Microsoft\\Office\\11.0\\Common\\General", true);
                 generalKey.SetValue("DoNotDismissFileNewTaskPane", 1, RegistryValueKind.DWord);
+                generalKey.Close();
             }
             catch (Exception ex)
             {
@@ -140,13 +141,13 @@ namespace OfficeInCloudWord2003Addin2
 
         private void m_app_DocumentBeforeClose(Word.Document Doc, ref bool Cancel)
         {
-            // The entry is found by the foreground window, not by Doc. The pane is released before
-            // its entry is removed.
-            IntPtr hForeground = GetForegroundWindow();
-            if (m_panesCollection.ContainsKey(hForeground))
+            // The entry is found by Doc's own window, as constructActionPane keyed it, not by the
+            // foreground window. The pane is released before its entry is removed.
+            IntPtr hAppWnd = FindWindow("OpusApp", Doc.ActiveWindow.Caption + Properties.Resources.CaptionSuffix);
+            if (m_panesCollection.ContainsKey(hAppWnd))
             {
-                m_panesCollection[hForeground].pane.release();
-                m_panesCollection.Remove(hForeground);
+                m_panesCollection[hAppWnd].pane.release();
+                m_panesCollection.Remove(hAppWnd);
             }
         }
 
