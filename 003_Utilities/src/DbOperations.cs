@@ -49,7 +49,16 @@ namespace Utilities
                     OleDbDataReader dataReader = conn.ExecuteQuery(command, null);
                     dataReader.Read();
                     cred.m_Cred.Username = (string)dataReader["Email"];
-                    cred.m_password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String((string)dataReader["Password"]), null, DataProtectionScope.CurrentUser));
+                    cred.m_password = (string)dataReader["Password"];
+                    try
+                    {
+                        cred.m_password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(cred.m_password), null, DataProtectionScope.CurrentUser));
+                    }
+                    catch (Exception)
+                    {
+                        // A password remembered before it was kept encrypted is read as it was
+                        // stored; the next save encrypts it.
+                    }
                     cred.m_remember = true;
                 }
             }
