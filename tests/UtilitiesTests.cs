@@ -143,6 +143,10 @@ namespace OfficeInCloud.Tests
             string saved = System.IO.Path.Combine(TestEnv.Dir, Guid.NewGuid().ToString("N") + ".exe");
             string completed = null;
             ManualResetEvent done = new ManualResetEvent(false);
+            // An installer the server lacks is not reported as downloaded, and the download
+            // thread's work ends without an exception, which would end the host.
+            typeof(Downloader).GetMethod("RunThread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(new Downloader(url + ".missing", saved + ".missing", path => completed = path), null);
+            Assert.Null(completed);
             updater.downloadNewVersion(url, saved, path => { completed = path; done.Set(); });
             TestEnv.Wait(done);
             Assert.Equal(saved, completed);
