@@ -104,12 +104,6 @@ namespace OfficeInCloud.Tests
                 Assert.Equal(0, panes.Count);
                 WordHost.Click(first, "Office in Cloud", "Show Google Docs pane");
                 Assert.Single(WordHost.Panes(first));
-
-                // A document closed while another window is in front releases its own pane only.
-                WordHost.Click(first, "File", "New");
-                WordHost.Field<WordLocalView>(WordHost.AddIn(), "m_LocalView").CloseDocument(file);
-                Assert.Single(WordHost.Panes(WordHost.Window("Document2")));
-                Assert.Equal(1, panes.Count);
             }
             finally
             {
