@@ -6,15 +6,15 @@ set -euo pipefail
 here="$(cd "$(dirname "$0")" && pwd)"
 host="${1:-}"
 case "$host" in
-    Word) addin="$here/007_OfficeInCloudWord2003Addin2/bin/Debug/net48/OfficeInCloudWord2003Addin2.dll" ;;
-    Excel) addin="$here/006_OfficeInCloudExcel2003Addin2/bin/Debug/net48/OfficeInCloudExcel2003Addin2.dll" ;;
+    Word) addin="$here/OfficeInCloudWord2003Addin2/bin/Debug/net48/OfficeInCloudWord2003Addin2.dll" ;;
+    Excel) addin="$here/OfficeInCloudExcel2003Addin2/bin/Debug/net48/OfficeInCloudExcel2003Addin2.dll" ;;
     *) echo "usage: bash start.sh Word|Excel [documents]" >&2; exit 2 ;;
 esac
 shift
 dotnet build "$here/OfficeInCloud.slnx" -nologo -v q > /dev/null
 data="${XDG_CONFIG_HOME:-$HOME/.config}/OfficeInCloud"
 mkdir -p "$data"
-[ -f "$data/OfficeInCloud.mdb" ] || sqlite3 "$data/OfficeInCloud.mdb" < "$here/003_Utilities/src/OfficeInCloud.sql"
+[ -f "$data/OfficeInCloud.mdb" ] || sqlite3 "$data/OfficeInCloud.mdb" < "$here/Utilities/src/OfficeInCloud.sql"
 port="${WEB_STAND_IN_PORT:-8642}"
 mono "$here/stubs/Web/bin/Debug/net48/WebStandIn.exe" "$port" &
 web=$!
