@@ -217,9 +217,9 @@ namespace OfficeInCloudExcel2003Addin2
                 ((Microsoft.VisualStudio.Tools.Applications.Runtime.ICachedDataProvider)
                 (this.RuntimeCallback.GetService(typeof(Microsoft.VisualStudio.Tools.Applications.Runtime.ICachedDataProvider))));
 
-            object targetObject_74c98770478247dfb991b2a1f4ae2697;
-            this.HostItemHost.GetHostObject("Microsoft.Office.Interop.Excel.Application", "Application", out targetObject_74c98770478247dfb991b2a1f4ae2697);
-            this.Application = ((Microsoft.Office.Interop.Excel.Application)(targetObject_74c98770478247dfb991b2a1f4ae2697));
+            object hostObject;
+            this.HostItemHost.GetHostObject("Microsoft.Office.Interop.Excel.Application", "Application", out hostObject);
+            this.Application = ((Microsoft.Office.Interop.Excel.Application)(hostObject));
             // Globals.ThisAddIn can be set only once, and a second assignment throws
             // NotSupportedException. Initialize must therefore run only once per application
             // domain.
@@ -454,7 +454,7 @@ namespace OfficeInCloudExcel2003Addin2
                     }
                 }
             } catch (Exception ex) {
-                Utilities.TraceWrapper.LogException("resizeActionPane error: " + ex.Message, ex);
+                Utilities.TraceWrapper.LogException("displayActionPane error: " + ex.Message, ex);
             }
         }
 
