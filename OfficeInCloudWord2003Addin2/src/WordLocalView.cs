@@ -199,8 +199,7 @@ namespace OfficeInCloudWord2003Addin2
 
         public override void Merge(Google.Documents.Document dt, ILocalView.CollisionWinner winner)
         {
-            Google.Documents.Document.DownloadType type = Google.Documents.Document.DownloadType.MICROSOFTWORD;
-            DownloadInfo info = new DownloadInfo(dt, type);
+            DownloadInfo info = new DownloadInfo(dt, Google.Documents.Document.DownloadType.MICROSOFTWORD);
 
             // The download handler is expected to fill info.m_Stream, which is then written to the
             // temporary server copy.
@@ -209,14 +208,14 @@ namespace OfficeInCloudWord2003Addin2
             Word.Document document = m_App.ActiveDocument;
             // The server copy sits next to the active document. For example "C:\docs\a.doc" gives
             // "C:\docs\a.doc_tmp.doc". FileMode.Create overwrites a leftover file with that name.
-            object serverCopyPath = document.FullName + "_tmp" + ".doc";
+            string serverCopyPath = document.FullName + "_tmp" + ".doc";
 
-            FileInfo serverCopy = new FileInfo((string)serverCopyPath);
+            FileInfo serverCopy = new FileInfo(serverCopyPath);
             FileStream stream = serverCopy.Open(FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
 
             Utilities.CommonOperations.DoSaveContent(stream, info.m_Stream);
 
-            MergeContent((string)serverCopyPath);
+            MergeContent(serverCopyPath);
             // The temporary file is deleted only after MergeContent has merged and saved, so the
             // merge always reads a complete copy.
             serverCopy.Delete();
@@ -305,20 +304,19 @@ namespace OfficeInCloudWord2003Addin2
         public override void DoOpenLocalCopy(string filePath)
         {
             object pathToDoc = filePath;
-            object visible = false;
-            object open = true;
-            object read = Missing.Value;
+            object readOnly = false;
+            object visible = true;
             try
             {
                 // The arguments are positional. The third (ReadOnly) gets false and the twelfth
                 // (Visible) gets true. The document is saved right after opening.
-                Microsoft.Office.Interop.Word.Document addedDoc = m_App.Documents.Open(ref pathToDoc,ref read,ref visible,ref read,ref read,ref read,ref read,ref read,ref read,ref read,ref read,ref open,ref read,ref read,ref read,ref read);
+                Microsoft.Office.Interop.Word.Document addedDoc = m_App.Documents.Open(ref pathToDoc,ref missing,ref readOnly,ref missing,ref missing,ref missing,ref missing,ref missing,ref missing,ref missing,ref missing,ref visible,ref missing,ref missing,ref missing,ref missing);
                 addedDoc.Save();
             }
             catch (Exception e)
             {
                 // Failures are only logged, and the caller gets no signal.
-                Utilities.TraceWrapper.LogException("DoOpenLocalCopyShared error: " + e.Message, e);
+                Utilities.TraceWrapper.LogException("DoOpenLocalCopy error: " + e.Message, e);
             }
         }
 
@@ -356,15 +354,13 @@ namespace OfficeInCloudWord2003Addin2
 
         public override void CloseDocument(string path)
         {
-            object missingValue = Type.Missing;
-
             // Every open document with this path is closed, and unsaved changes are discarded.
             foreach (Microsoft.Office.Interop.Word.Document document in m_App.Documents)
                 if (document.FullName == path)
                 {
                     object saveChanges = Microsoft.Office.Interop.Word.WdSaveOptions.wdDoNotSaveChanges;
                     object originalFormat = false;
-                    document.Close(ref saveChanges, ref missingValue, ref originalFormat);
+                    document.Close(ref saveChanges, ref missing, ref originalFormat);
                 }
         }
 
