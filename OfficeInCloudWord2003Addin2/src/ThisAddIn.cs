@@ -173,10 +173,9 @@ namespace OfficeInCloudWord2003Addin2
                 UILibrary.MyGDocsForm docsForm = new UILibrary.MyGDocsForm(m_LocalView, DisabledMode, m_dbOperations, m_traceWrapper, m_snapshot, Google.Documents.Document.DocumentType.Document);
                 UILibrary.CustomActionPane customPane = new UILibrary.CustomActionPane(hAppWnd, hPaneWnd);
                 customPane.buildActionPane();
-                UILibrary.ActionPane actionPane = customPane.m_actionPane;
                 // When the panel is released, this drops its map entry, so the window can get a
                 // new panel later.
-                actionPane.m_release += new UILibrary.ActionPane.releaseFunc(cleanUpPaneInfo);
+                customPane.m_actionPane.m_release += new UILibrary.ActionPane.releaseFunc(cleanUpPaneInfo);
                 customPane.m_actionPane.Controls.Add(docsForm);
                 docsForm.Visible = true;
                 m_panesCollection.Add(hAppWnd, new paneInfo(customPane, docsForm));
