@@ -250,32 +250,28 @@ namespace GoogleConnector
                 // Owner entries are never sent in the batch.
                 if (share.Role.Value != "owner")
                 {
-                    AclEntry update = share;
                     foreach (AclEntry acl in feed.Entries)
                     {
                         // The BatchData null check means the first remote entry with the same
                         // scope value marks an update and later matches change nothing. Entries
                         // with no match become inserts.
-                        if (update.BatchData == null && acl.Scope.Value.Equals(share.Scope.Value))
+                        if (share.BatchData == null && acl.Scope.Value.Equals(share.Scope.Value))
                         {
-                            update.BatchData = new GDataBatchEntryData(GDataBatchOperationType.update);
+                            share.BatchData = new GDataBatchEntryData(GDataBatchOperationType.update);
                         }
                     }
 
-                    if (update.BatchData == null)
+                    if (share.BatchData == null)
                     {
-                        update.BatchData = new GDataBatchEntryData(GDataBatchOperationType.insert);
+                        share.BatchData = new GDataBatchEntryData(GDataBatchOperationType.insert);
                     }
 
-                    update.Id = new AtomId(info.m_Doc.AccessControlList + "/user%3A" + update.Scope.Value);
-                    aclFeed.Entries.Add(update);
+                    share.Id = new AtomId(info.m_Doc.AccessControlList + "/user%3A" + share.Scope.Value);
+                    aclFeed.Entries.Add(share);
                 }
             }
 
-            {
-                Uri uri = new Uri(info.m_Doc.AccessControlList + "/batch");
-                m_Service.Batch(aclFeed, uri);
-            }
+            m_Service.Batch(aclFeed, new Uri(info.m_Doc.AccessControlList + "/batch"));
         }
 
         public void ShareDocument(object sender, DataType.ShareInfoCollection info)
