@@ -20,7 +20,7 @@ namespace DataType
         {
             this.m_Doc = Doc;
             // Starts with an empty ACL feed that has no URI or service, to be filled later.
-            this.m_Feed = new AclFeed((Uri)null, null);
+            this.m_Feed = new AclFeed(null, null);
         }
     }
 }
