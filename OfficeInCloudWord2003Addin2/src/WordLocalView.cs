@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Collections;
-using System.Reflection;
 using Word = Microsoft.Office.Interop.Word;
 using GoogleConnector;
 using Utilities;
